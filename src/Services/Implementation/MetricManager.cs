@@ -2,7 +2,6 @@ using System.Data;
 using Agent.Plugins.Snmp.Extensions;
 using Agent.Plugins.Snmp.Helpers;
 using Agent.Plugins.Snmp.Models;
-using Agent.Plugins.Snmp.Services.Interfaces;
 
 namespace Agent.Plugins.Snmp.Services.Implementation;
 
