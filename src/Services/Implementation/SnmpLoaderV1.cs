@@ -12,8 +12,8 @@ using System.Threading;
 namespace Agent.Plugins.Snmp.Services.Implementation;
 
 /// <summary>
-/// Loader for SNMP v2c requests. It ignores the bulk flag and always walks with GetNext; bulk
-/// appears only in the log text.
+/// Loader for SNMP v1 requests. It ignores the bulk flag and always walks with GetNext, as v1 has
+/// no GetBulk; bulk appears only in the log text.
 /// </summary>
 public class SnmpLoaderV1 : ISnmpLoader
 {
@@ -53,7 +53,7 @@ public class SnmpLoaderV1 : ISnmpLoader
         var sw = Stopwatch.StartNew();
         try
         {
-            await Messenger.WalkAsync(VersionCode.V2, endpoint, new OctetString(_community), objectIdentifier, resultList, onlySubtree
+            await Messenger.WalkAsync(VersionCode.V1, endpoint, new OctetString(_community), objectIdentifier, resultList, onlySubtree
                         ? WalkMode.WithinSubtree
                         : WalkMode.Default,
                 cancellationToken);
@@ -109,7 +109,7 @@ public class SnmpLoaderV1 : ISnmpLoader
                 new(new ObjectIdentifier(targetOid), null)
             };
         
-            var result = await Messenger.GetAsync(VersionCode.V2, endpoint, new OctetString(_community), variables,
+            var result = await Messenger.GetAsync(VersionCode.V1, endpoint, new OctetString(_community), variables,
                 cancellationToken);
 
             return result.Select(x => new SnmpObject

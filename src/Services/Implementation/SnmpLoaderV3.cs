@@ -117,12 +117,14 @@ public class SnmpLoaderV3 : ISnmpLoader
         {
             new(new ObjectIdentifier(targetOid), null)
         };
+        var priv = GetPrivacyProvider(_authConfig, GetAuth(_authConfig));
+        var report = Messenger.GetNextDiscovery(SnmpType.GetRequestPdu).GetResponse(5000, endpoint);
 
         try
         {
             // ToList runs inside the try, so conversion failures are logged like request failures.
-            return (await Messenger.GetAsync(VersionCode.V2, endpoint, new OctetString(string.Empty), list,
-                    cancellationToken))
+            return (await Messenger.GetAsync(VersionCode.V3, endpoint, new OctetString(_authConfig.Username), list,
+                    priv, report, cancellationToken))
                 .Select(x =>
                     new SnmpObject { Oid = x.Id.ToString(), Value = GetSnmpValue(x.Data) })
                 .ToList();
