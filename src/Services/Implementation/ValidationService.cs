@@ -52,9 +52,9 @@ public class ValidationService : IValidationService
 		}
 
 		// Only custom modules are checked for duplicate metric names.
-		foreach (var customModule in config.CustomModules.Values)
+		foreach (var customModule in config.CustomModules)
 		{
-			ValidateCustomModule(customModule);
+			ValidateCustomModule(customModule.Key, customModule.Value);
 		}
 	}
 
@@ -110,11 +110,11 @@ public class ValidationService : IValidationService
 		return true;
 	}
 
-	private static void ValidateCustomModule(SnmpModule moduleRequest)
+	private static void ValidateCustomModule(string moduleName, SnmpModule moduleRequest)
 	{
 		if (moduleRequest.Metrics.HasDuplicatesBy(m => m.Name))
 		{
-			throw new PluginNotConfiguredException($"Module {moduleRequest.Name} has metric duplicates.");
+			throw new PluginNotConfiguredException($"Module {moduleName} has metric duplicates.");
 		}
 	}
 }
