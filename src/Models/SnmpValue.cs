@@ -7,63 +7,44 @@ namespace Agent.Plugins.Snmp.Models;
 /// </summary>
 public abstract class SnmpValue
 {
-    public class Counter32Value(uint value) : SnmpValue
+    /// <summary>
+    /// A number; its text is written in the invariant culture.
+    /// </summary>
+    public abstract class Number<T>(T value) : SnmpValue where T : IFormattable
     {
-        public uint Value { get; } = value;
-        public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
+        public T Value { get; } = value;
+        public override string ToString() => Value.ToString(null, CultureInfo.InvariantCulture);
     }
 
-    public class Counter64Value(ulong value) : SnmpValue
+    public abstract class Text(string value) : SnmpValue
     {
-        public ulong Value { get; } = value;
-        public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
+        public string Value { get; } = value;
+        public override string ToString() => Value;
     }
 
-    public class Gauge32Value(uint value) : SnmpValue
-    {
-        public uint Value { get; } = value;
-        public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
-    }
+    public class Counter32Value(uint value) : Number<uint>(value);
 
-    public class Int32Value(int value) : SnmpValue
-    {
-        public int Value { get; } = value;
-        public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
-    }
+    public class Counter64Value(ulong value) : Number<ulong>(value);
 
-    public class Int64Value(long value) : SnmpValue
-    {
-        public long Value { get; } = value;
-        public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
-    }
+    public class Gauge32Value(uint value) : Number<uint>(value);
 
-    public class TimeTicksValue(uint value) : SnmpValue
-    {
-        public uint Value { get; } = value;
-        public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
-    }
+    public class Int32Value(int value) : Number<int>(value);
+
+    public class Int64Value(long value) : Number<long>(value);
+
+    public class TimeTicksValue(uint value) : Number<uint>(value);
 
     /// <summary>
     /// Text of an octet string; Raw keeps its bytes for addresses and dates.
     /// </summary>
-    public class OctetStringValue(string value, byte[] raw) : SnmpValue
+    public class OctetStringValue(string value, byte[] raw) : Text(value)
     {
-        public string Value { get; } = value;
         public byte[] Raw { get; } = raw;
-        public override string ToString() => Value;
     }
 
-    public class IpValue(string value) : SnmpValue
-    {
-        public string Value { get; } = value;
-        public override string ToString() => Value;
-    }
+    public class IpValue(string value) : Text(value);
 
-    public class Oid(string value) : SnmpValue
-    {
-        public string Value { get; } = value;
-        public override string ToString() => Value;
-    }
+    public class Oid(string value) : Text(value);
 
     /// <summary>
     /// A type the loaders do not map, such as noSuchObject.

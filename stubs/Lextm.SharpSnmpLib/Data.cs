@@ -61,23 +61,20 @@ public sealed class Integer32(int value) : ISnmpData
     public int ToInt32() => value;
 }
 
-public sealed class Counter32(uint value) : ISnmpData
+/// <summary>
+/// An unsigned 32-bit value: Counter32, Gauge32 or TimeTicks.
+/// </summary>
+public abstract class UnsignedInteger32(uint value, SnmpType typeCode) : ISnmpData
 {
-    public SnmpType TypeCode => SnmpType.Counter32;
+    public SnmpType TypeCode => typeCode;
     public uint ToUInt32() => value;
 }
 
-public sealed class Gauge32(uint value) : ISnmpData
-{
-    public SnmpType TypeCode => SnmpType.Gauge32;
-    public uint ToUInt32() => value;
-}
+public sealed class Counter32(uint value) : UnsignedInteger32(value, SnmpType.Counter32);
 
-public sealed class TimeTicks(uint value) : ISnmpData
-{
-    public SnmpType TypeCode => SnmpType.TimeTicks;
-    public uint ToUInt32() => value;
-}
+public sealed class Gauge32(uint value) : UnsignedInteger32(value, SnmpType.Gauge32);
+
+public sealed class TimeTicks(uint value) : UnsignedInteger32(value, SnmpType.TimeTicks);
 
 public sealed class Counter64(ulong value) : ISnmpData
 {
