@@ -41,7 +41,6 @@ public sealed class Snmpd : IDisposable
                 ready.TrySetResult();
             }
         };
-        _process.ErrorDataReceived += (_, _) => { };
         _process.Start();
         _process.BeginOutputReadLine();
         _process.BeginErrorReadLine();

@@ -60,9 +60,8 @@ public sealed class Discovery(SnmpType type)
         using var cts = new CancellationTokenSource(timeout);
         try
         {
-            var reply = Messenger.SendAsync(receiver, VersionCode.V3, new OctetString(string.Empty),
-                new OctetString(string.Empty), type, [], 0, Security.DefaultPrivacyProvider.DefaultPair, null,
-                cts.Token).GetAwaiter().GetResult();
+            var reply = Messenger.SendAsync(receiver, VersionCode.V3, Messenger.EmptyContext, Messenger.EmptyContext,
+                type, [], 0, Security.DefaultPrivacyProvider.DefaultPair, null, cts.Token).GetAwaiter().GetResult();
             return reply as ReportMessage ?? throw new ErrorException("Discovery was not answered by a report.", reply);
         }
         catch (OperationCanceledException)

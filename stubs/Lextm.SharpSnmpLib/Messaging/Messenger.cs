@@ -8,7 +8,7 @@ namespace Lextm.SharpSnmpLib.Messaging;
 
 public static class Messenger
 {
-    private static readonly OctetString EmptyContext = new(string.Empty);
+    internal static readonly OctetString EmptyContext = new(string.Empty);
     private static int _requestId;
 
     /// <summary>
