@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 
 namespace Agent.Plugins.Snmp.Tests;
 
@@ -8,7 +9,7 @@ public class DeviceTests(Snmpd snmpd)
     private static readonly string Host = Environment.MachineName;
 
     private static double Sample(string[] lines, string start) =>
-        double.Parse(lines.Single(l => l.StartsWith(start)).Split(' ')[^2]);
+        double.Parse(lines.Single(l => l.StartsWith(start)).Split(' ')[^2], CultureInfo.InvariantCulture);
 
     [Fact]
     public async Task V2c_task_scrapes_system_and_if_mib_and_logs_unknown_modules()
@@ -91,6 +92,8 @@ public class DeviceTests(Snmpd snmpd)
     [Fact]
     public async Task Custom_modules_shape_device_data_by_type_and_escape_labels()
     {
+        // A culture whose decimal separator is a comma must not change the numbers read from text.
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
         var lines = await new Plugin().Run($$"""
             {"target": "127.0.0.1", "port": {{snmpd.Port}}, "modules": ["system", "host"],
              "labels": {"q": "a\"b", "s": "c\\d"},
@@ -111,7 +114,7 @@ public class DeviceTests(Snmpd snmpd)
         const string labels = "q=\"a\\\"b\",s=\"c\\\\d\",target=\"127.0.0.1\"";
         var kernel = Environment.OSVersion.Version;
         Assert.DoesNotContain(lines, l => l.StartsWith("sysName"));
-        Assert.Equal(double.Parse($"{kernel.Major}.{kernel.Minor}"),
+        Assert.Equal(double.Parse($"{kernel.Major}.{kernel.Minor}", CultureInfo.InvariantCulture),
             Sample(lines, $"sysDescr{{kernel=\"{kernel.Major}.{kernel.Minor}."));
         Assert.InRange(Sample(lines, $"hrSystemDate{{{labels}}} "),
             DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 60);

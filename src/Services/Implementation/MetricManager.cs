@@ -1,4 +1,5 @@
 using System.Data;
+using System.Globalization;
 using Agent.Plugins.Snmp.Extensions;
 using Agent.Plugins.Snmp.Helpers;
 using Agent.Plugins.Snmp.Models;
@@ -252,8 +253,8 @@ public class MetricManager : IMetricManager
             return false;
         }
 
-        // double.TryParse reads the text with the current culture's number format.
-        if (!double.TryParse(stringValue, out value))
+        // The text is read with the invariant number format, so a dot is the decimal separator.
+        if (!double.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
         {
             return false;
         }
@@ -337,7 +338,7 @@ public class MetricManager : IMetricManager
         {
             var objIndex = value.Index;
 
-            if (TryGetMetricInteger(value.SnmpValue, out var sample) || !sample.HasValue)
+            if (TryGetMetricInteger(value.SnmpValue, out var sample) && sample.HasValue)
             {
                 // One sample per configured enum entry: 1 for the entry matching the value, 0 for
                 // the rest. For entries {1: up, 2: down} and a value of 2, "up" gets 0 and "down"
@@ -378,7 +379,7 @@ public class MetricManager : IMetricManager
         {
             var objIndex = value.Index;
 
-            if (TryGetMetricInteger(value.SnmpValue, out var sample) || !sample.HasValue)
+            if (TryGetMetricInteger(value.SnmpValue, out var sample) && sample.HasValue)
             {
                 foreach (var pair in metricRequest.EnumValues)
                 {
@@ -590,11 +591,8 @@ public class MetricManager : IMetricManager
             if (indexTable.Rows.Find(index) == null)
             {
                 var row = indexTable.NewRow();
-                // The key cell is filled only for non-null values.
-                if (val.SnmpValue != null)
-                {
-                    row[defaultIndexLabelname] = index;
-                }
+                // The key cell is filled for null values too, since the key column allows no null.
+                row[defaultIndexLabelname] = index;
 
                 indexTable.Rows.Add(row);
             }

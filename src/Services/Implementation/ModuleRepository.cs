@@ -58,7 +58,7 @@ public class ModuleRepository : IModuleRepository
     public IEnumerable<SnmpModule> GetByNames(IEnumerable<string>? names)
     {
         // Returns only names that exist, in the map's order and not the order requested; unknown
-        // names are silently skipped.
-        return _moduleMap.Where(kvp => names.Contains(kvp.Key)).Select(kvp => kvp.Value).ToList();
+        // names are silently skipped, and null names match none.
+        return _moduleMap.Where(kvp => names != null && names.Contains(kvp.Key)).Select(kvp => kvp.Value).ToList();
     }
 }

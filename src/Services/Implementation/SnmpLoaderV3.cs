@@ -48,15 +48,16 @@ public class SnmpLoaderV3 : ISnmpLoader
         var sw = Stopwatch.StartNew();
         try
         {
-            // Bulk mode asks for up to 10 rows per request. Only this path passes the privacy
-            // provider and the discovery report.
+            // Bulk mode asks for up to 10 rows per request; both paths pass the user's name, the
+            // privacy provider and the discovery report.
             var count = bulk
                 ? await Messenger.BulkWalkAsync(VersionCode.V3, endpoint, new OctetString(_authConfig.Username),
                     new OctetString(string.Empty), rootOid, resultList, 10,
                     onlySubtree ? WalkMode.WithinSubtree : WalkMode.Default, priv, report,
                     cancellationToken)
-                : await Messenger.WalkAsync(VersionCode.V3, endpoint, new OctetString(string.Empty), rootOid, resultList,
-                    onlySubtree ? WalkMode.WithinSubtree : WalkMode.Default, cancellationToken);
+                : await Messenger.WalkAsync(VersionCode.V3, endpoint, new OctetString(_authConfig.Username), rootOid,
+                    resultList, onlySubtree ? WalkMode.WithinSubtree : WalkMode.Default, priv, report,
+                    cancellationToken);
         }
         catch (ErrorException ex)
         {

@@ -122,12 +122,13 @@ public class SnmpScrapper : ISnmpScrapper
 			try
 			{
 				// Each walk is awaited before the next one starts, so walks run one at a time. A
-				// walk that throws is counted as a failure and is not added to walkTasks.
+				// walk that throws is counted as a failure and is not added to walkTasks; a
+				// cancellation ends the module, so it stores no partial data.
 				var walkTask = _snmpLoader.Walk(walkOid, endpoint, true, true, cancellationToken);
 				await walkTask;
 				walkTasks.Add(walkTask);
 			}
-			catch (Exception)
+			catch (Exception ex) when (ex is not OperationCanceledException)
 			{
 				failureCount++;
 			}
@@ -167,7 +168,7 @@ public class SnmpScrapper : ISnmpScrapper
 
 				totalCount += value.Count();
 			}
-			catch (Exception)
+			catch (Exception ex) when (ex is not OperationCanceledException)
 			{
 				failureCount++;
 			}
@@ -212,7 +213,7 @@ public class SnmpScrapper : ISnmpScrapper
 
 				totalCount += value.Count();
 			}
-			catch (Exception)
+			catch (Exception ex) when (ex is not OperationCanceledException)
 			{
 				failureCount++;
 			}

@@ -45,20 +45,32 @@ public static class Messenger
     /// <summary>
     /// GetNext requests from the table's OID on (v1/v2c); returns the number of variables added.
     /// </summary>
-    public static async Task<int> WalkAsync(VersionCode version, IPEndPoint endpoint, OctetString community,
+    public static Task<int> WalkAsync(VersionCode version, IPEndPoint endpoint, OctetString community,
         ObjectIdentifier table, IList<Variable> list, WalkMode mode, CancellationToken token)
     {
         if (version == VersionCode.V3)
         {
-            throw new NotSupportedException("An SNMPv3 walk needs a privacy provider and a report: use BulkWalkAsync.");
+            throw new NotSupportedException("An SNMPv3 walk needs a privacy provider and a report.");
         }
 
+        return WalkAsync(version, endpoint, community, table, list, mode, DefaultPrivacyProvider.DefaultPair, null,
+            token);
+    }
+
+    /// <summary>
+    /// A GetNext walk that also takes SNMPv3 security: the user's name, its privacy provider and the
+    /// discovery report.
+    /// </summary>
+    public static async Task<int> WalkAsync(VersionCode version, IPEndPoint endpoint, OctetString userName,
+        ObjectIdentifier table, IList<Variable> list, WalkMode mode, IPrivacyProvider privacy, ISnmpMessage? report,
+        CancellationToken token)
+    {
         var count = 0;
         var next = new Variable(table, null);
         while (true)
         {
-            var reply = await SendAsync(endpoint, version, community, EmptyContext, SnmpType.GetNextRequestPdu, [next],
-                0, DefaultPrivacyProvider.DefaultPair, null, token);
+            var reply = await SendAsync(endpoint, version, userName, EmptyContext, SnmpType.GetNextRequestPdu, [next],
+                0, privacy, report, token);
             // SNMPv1 agents answer noSuchName past the end of their MIB.
             if (version == VersionCode.V1 && reply is ResponseMessage { ErrorStatus: ErrorCode.NoSuchName })
             {
