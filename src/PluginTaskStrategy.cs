@@ -246,8 +246,8 @@ public class PluginTaskStrategy : IPluginTaskStrategy
     /// </summary>
     private static void FixCustomModules(Config config, IDictionary<string, object> variables)
     {
-        var styleTmpConfig = variables.ToConfig<TmpConfig>();
-        foreach (var tmpSnmpModule in styleTmpConfig.CustomModules)
+        var tmpConfig = variables.ToConfig<TmpConfig>();
+        foreach (var tmpSnmpModule in tmpConfig.CustomModules)
         {
             // Custom modules missing or null in the typed config are skipped.
             if (!config.CustomModules.TryGetValue(tmpSnmpModule.Key, out var module) || module == null)
@@ -269,14 +269,14 @@ public class PluginTaskStrategy : IPluginTaskStrategy
                     continue;
                 }
                 
-                foreach (var afterFixEnumValues in metric.EnumValues)
+                foreach (var enumValue in metric.EnumValues)
                 {
-                    if (!int.TryParse(afterFixEnumValues.Key, out var intKey))
+                    if (!int.TryParse(enumValue.Key, out var intKey))
                     {
                         continue;
                     }
 
-                    saveModuleMetric.EnumValues.TryAdd(intKey, afterFixEnumValues.Value);
+                    saveModuleMetric.EnumValues.TryAdd(intKey, enumValue.Value);
                 }
             }
         }

@@ -37,7 +37,7 @@ public static class SnmpExtensions
     /// <summary>
     /// An octet string's bytes as upper-case hex pairs joined by ':'; without bytes, its text.
     /// </summary>
-    public static string ConvertToPhysAddrStting(this SnmpValue value)
+    public static string ConvertToPhysAddrString(this SnmpValue value)
     {
         return value is SnmpValue.OctetStringValue { Raw.Length: > 0 } octets
             ? BitConverter.ToString(octets.Raw).Replace('-', ':')

@@ -282,7 +282,7 @@ public class MetricManager : IMetricManager
 
             result.Add(metric);
             var labels = MakeLabelsByIndex(in indexTable, objIndex, indexColumnNamesToSkipForMetricSets);
-            var stringValue = value.SnmpValue?.ConvertToPhysAddrStting();
+            var stringValue = value.SnmpValue?.ConvertToPhysAddrString();
             AddSelfLabel(metricRequest.Name, stringValue, in labels, indexColumnNamesToSkipForMetricSets);
             labels.ForEach(l => metric.Labels.Add(l));
         }
@@ -434,14 +434,14 @@ public class MetricManager : IMetricManager
         return result;
     }
 
-    private void AddSelfLabel(string meticName, string? value, in List<PrometheusLabel> labelsToCollect, HashSet<string> labelNamesToHide)
+    private void AddSelfLabel(string metricName, string? value, in List<PrometheusLabel> labelsToCollect, HashSet<string> labelNamesToHide)
     {
         // The self label is skipped when it is hidden, already present or has no value.
-        if (!labelNamesToHide.Contains(meticName) && !labelsToCollect.Any(l => l.Name == meticName) && value != null)
+        if (!labelNamesToHide.Contains(metricName) && !labelsToCollect.Any(l => l.Name == metricName) && value != null)
         {
             labelsToCollect.Add(new PrometheusLabel
             {
-                Name = meticName,
+                Name = metricName,
                 Value = value,
             });
         }
@@ -567,9 +567,9 @@ public class MetricManager : IMetricManager
         // The first configured index names the key column. Without indexes, a hidden default
         // column takes that role.
         var defaultIndexLabelname = metricRequest.Indexes.Any() ? metricRequest.Indexes.First().Labelname : DefaultIndexName;
-        var defaulIndexColumn = new DataColumn(defaultIndexLabelname, typeof(string)) { Unique = true };
-        indexTable.Columns.Add(defaulIndexColumn);
-        indexTable.PrimaryKey = new[] { defaulIndexColumn };
+        var defaultIndexColumn = new DataColumn(defaultIndexLabelname, typeof(string)) { Unique = true };
+        indexTable.Columns.Add(defaultIndexColumn);
+        indexTable.PrimaryKey = new[] { defaultIndexColumn };
 
         foreach (var index in metricRequest.Indexes)
         {
@@ -692,7 +692,7 @@ public class MetricManager : IMetricManager
     {
         var result = type switch
         {
-            SnmpMetricTypes.PhysAddress48 => snmpValue.ConvertToPhysAddrStting(),
+            SnmpMetricTypes.PhysAddress48 => snmpValue.ConvertToPhysAddrString(),
             _ => snmpValue.ToString(),
         };
         return result;

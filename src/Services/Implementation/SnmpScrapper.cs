@@ -55,7 +55,7 @@ public class SnmpScrapper : ISnmpScrapper
 				var sw = Stopwatch.StartNew();
 				var walkResults = await LoadWalk(moduleRequest, endpoint, itemCancellationToken);
 				var getResults = await LoadGet(moduleRequest, walkResults.Select(r => r.Oid), endpoint, itemCancellationToken);
-				var lookupResults = await LoadLookupIndeces(moduleRequest, walkResults.Select(r => r.Oid).Concat(getResults.Select(r => r.Oid)), endpoint, itemCancellationToken);
+				var lookupResults = await LoadLookupIndexes(moduleRequest, walkResults.Select(r => r.Oid).Concat(getResults.Select(r => r.Oid)), endpoint, itemCancellationToken);
 				sw.Stop();
 				// Walk, get and lookup can return the same OID. DistinctBy keeps the first one, so
 				// walk beats get and get beats lookup, and ToDictionary never meets a duplicate
@@ -92,12 +92,12 @@ public class SnmpScrapper : ISnmpScrapper
 
 		// The device counts as up only if at least one module produced a metric. Zero modules, or
 		// only empty answers, give up = false.
-		var is_up = result.Count > 0;
+		var isUp = result.Count > 0;
 
-		if (!is_up)
+		if (!isUp)
 			_logger.LogWarning("The device is unavailable.");
 
-		var upMetric = _metricManager.FormUp(is_up, endpoint.Address.ToString(), configItemId, customLabels);
+		var upMetric = _metricManager.FormUp(isUp, endpoint.Address.ToString(), configItemId, customLabels);
 		var durationMetrics = _metricManager.FormDurationForModules(durationMap, endpoint.Address.ToString(), configItemId, customLabels);
 
 		result.Add(upMetric);
@@ -181,7 +181,7 @@ public class SnmpScrapper : ISnmpScrapper
 		return results;
 	}
 
-	private async Task<IEnumerable<SnmpObject>> LoadLookupIndeces(SnmpModule moduleRequest, IEnumerable<string> excludeOids, IPEndPoint endpoint, CancellationToken cancellationToken)
+	private async Task<IEnumerable<SnmpObject>> LoadLookupIndexes(SnmpModule moduleRequest, IEnumerable<string> excludeOids, IPEndPoint endpoint, CancellationToken cancellationToken)
 	{
 		// Lookup OIDs are skipped when an OID that has already been loaded matches them as a
 		// subitem under CheckOidSubitem, so data is not fetched twice.
