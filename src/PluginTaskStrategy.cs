@@ -96,10 +96,9 @@ public class PluginTaskStrategy : IPluginTaskStrategy
         // The scrape timeout is in seconds and bounds the whole SNMP request, independent of the
         // caller's token.
         using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(config.ScrapeTimeout));
-        var ct = cts.Token;
         var metrics = await snmpScrapper.Request(modules, endpoint,
             config.Labels, config.ConfigItemId, config.SetModuleLabel,
-            config.Concurrency, ct);
+            config.Concurrency, cts.Token);
         
         // Escaping happens before conversion so backslashes are doubled first; escaping quotes
         // first would double the backslash added before each quote.

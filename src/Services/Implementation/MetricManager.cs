@@ -690,11 +690,10 @@ public class MetricManager : IMetricManager
 
     private string? ExtractStringValue(SnmpMetricTypes type, SnmpValue snmpValue)
     {
-        var result = type switch
+        return type switch
         {
             SnmpMetricTypes.PhysAddress48 => snmpValue.ConvertToPhysAddrString(),
             _ => snmpValue.ToString(),
         };
-        return result;
     }
 }
